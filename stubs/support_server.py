@@ -7,7 +7,8 @@ url = "http://localhost:%d" % port
 
 
 def dotnet_string(s):  # as BinaryWriter.Write(string): 7-bit-encoded length, then UTF-8
-    data, n, prefix = s.encode(), len(s.encode()), b""
+    data = s.encode()
+    n, prefix = len(data), b""
     while n >= 0x80:
         prefix, n = prefix + bytes([n & 0x7F | 0x80]), n >> 7
     return prefix + bytes([n]) + data
