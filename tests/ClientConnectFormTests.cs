@@ -60,6 +60,16 @@ namespace DesktopLauncherPrime.Tests
         }
 
         [Fact]
+        public void Connect_ServerDown_ShowsErrorAndReenables()
+        {
+            Properties.Settings.Default.Url = "http://localhost:1";
+            Connect("4711");
+            Assert.Equal("Support-Server nicht erreichbar.", _form.lbl_status.Text);
+            Assert.True(_form.btn_connect.Enabled);
+            Assert.False(_form.timer1.Enabled);
+        }
+
+        [Fact]
         public void Connect_OpenId_LaunchesAndClosesAfterTenSeconds()
         {
             Connect("4711");

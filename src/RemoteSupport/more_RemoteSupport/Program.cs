@@ -59,7 +59,18 @@ namespace DesktopLauncherPrime
         public static async Task CreateAndConnectToSessionAsync(string sessionName)
         {
             _mainForm.btn_connect.Enabled = false;
-            string launchUrl = await CallServiceMethodAsync<string>("GetLaunchFileAndSetUrl", sessionName);
+            string launchUrl;
+            try
+            {
+                launchUrl = await CallServiceMethodAsync<string>("GetLaunchFileAndSetUrl", sessionName);
+            }
+            catch (WebException)
+            {
+                _mainForm.lbl_status.Text = "Support-Server nicht erreichbar.";
+                _mainForm.lbl_status.ForeColor = System.Drawing.Color.Red;
+                _mainForm.btn_connect.Enabled = true;
+                return;
+            }
 
             if (string.IsNullOrEmpty(launchUrl))
             {
