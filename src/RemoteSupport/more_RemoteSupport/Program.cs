@@ -31,7 +31,7 @@ namespace DesktopLauncherPrime
 
         private static async Task<T> CallServiceMethodAsync<T>(string methodName, params object[] parameters)
         {
-            string url = DesktopLauncherPrime.Properties.Settings.Default.Url + "/" + methodName;
+            string url = Properties.Settings.Default.Url + "/" + methodName;
             var httpWebRequest = (HttpWebRequest)WebRequest.Create(url);
             httpWebRequest.Method = "POST";
 
@@ -93,14 +93,14 @@ namespace DesktopLauncherPrime
         {
             try
             {
-                var exeFileStream = System.IO.File.OpenRead(typeInExe.Assembly.Location);
+                var exeFileStream = File.OpenRead(typeInExe.Assembly.Location);
 
-                var exeFileReader = new System.IO.BinaryReader(exeFileStream);
+                var exeFileReader = new BinaryReader(exeFileStream);
 
-                exeFileStream.Seek(-4, System.IO.SeekOrigin.End);
+                exeFileStream.Seek(-4, SeekOrigin.End);
                 Int32 payloadLength = exeFileReader.ReadInt32();
 
-                exeFileStream.Seek(-payloadLength, System.IO.SeekOrigin.End);
+                exeFileStream.Seek(-payloadLength, SeekOrigin.End);
 
                 return exeFileReader;
             }
