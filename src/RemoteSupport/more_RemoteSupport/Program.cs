@@ -51,8 +51,7 @@ namespace DesktopLauncherPrime
                 string jsonResponse = streamReader.ReadToEnd();
 
                 // Deserialize the JSON response
-                T result = serializer.Deserialize<T>(jsonResponse);
-                return result;
+                return serializer.Deserialize<T>(jsonResponse);
             }
         }
 
